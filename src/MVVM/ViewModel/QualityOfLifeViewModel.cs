@@ -1,0 +1,10 @@
+namespace PC_Optimisation_Interface.MVVM.ViewModel
+{
+    /// <summary>
+    /// Empty placeholder view model.
+    /// </summary>
+    internal class QualityOfLifeViewModel
+    {
+        public QualityOfLifeViewModel() { }
+    }
+}
