@@ -9,7 +9,7 @@ namespace PC_Optimisation_Interface.Script_Execution
     {
         public static void LogScriptExecution(string scriptName)
         {
-            string filePath = "scriptExecuteLog.csv";
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scriptExecuteLog.csv");
             bool isNew = false;
 
             // Read existing logs if file exists

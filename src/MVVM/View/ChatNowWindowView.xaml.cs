@@ -1,5 +1,6 @@
 using Discord.Rest;
 using Discord;
+using Color = System.Windows.Media.Color;
 using PC_Optimisation_Interface.Theme;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Azure.Storage.Blobs.Models;
 using PC_Optimisation_Interface.Authentication;
-using PC_Optimisation_Interface.MVVM.Model.Profile;
 using PC_Optimisation_Interface.ReadExecutionLogTasks;
 using PC_Optimisation_Interface.Script_Execution;
 using PC_Optimisation_Interface.Theme;
