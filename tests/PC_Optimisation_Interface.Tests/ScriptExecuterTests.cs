@@ -57,12 +57,7 @@ namespace PC_Optimisation_Interface.Tests
             logTask.Start();
             try
             {
-                string shown = logTask.GetLastExecutedTimeDetailedButton(scriptName);
-                for (int i = 0; i < 100 && shown.EndsWith("N/A"); i++)
-                {
-                    await Task.Delay(100);
-                    shown = logTask.GetLastExecutedTimeDetailedButton(scriptName);
-                }
+                string shown = await WaitUntilShown(logTask, scriptName);
                 Assert.StartsWith("Last Executed:\n", shown);
                 Assert.True(DateTime.TryParse(shown.Substring("Last Executed:\n".Length), out _), shown);
             }
@@ -84,6 +79,53 @@ namespace PC_Optimisation_Interface.Tests
 
             Assert.False(File.Exists(Path.Combine(profilePath, "basic.ini")));
             Assert.Equal(0, LogRowCount(scriptName));
+        }
+
+        [Fact]
+        public async Task WithoutDestination_DownloadsUnderOwnNameToWorkingFolder_AndRunsNothingForPowerPlanData()
+        {
+            string scriptName = "Pow Test " + Guid.NewGuid().ToString("N");
+            string blobName = "plan_" + Guid.NewGuid().ToString("N") + ".pow";
+            _container.GetBlobClient(blobName).Upload(new BinaryData("power plan"), true);
+
+            ScriptExecuter executer = new ScriptExecuter(Encode(DevelopmentStorage), "opti-scripts");
+            await executer.DownloadAndExecuteScript(new List<string> { blobName }, scriptName, "", "", true, "");
+
+            Assert.Equal("power plan", File.ReadAllText(Path.Combine(Path.GetTempPath(), "opti-scripts", blobName)));
+            Assert.Equal(1, LogRowCount(scriptName));
+        }
+
+        [Fact]
+        public async Task ReadExecutionLogTask_PicksUpARunLoggedAfterItStarted()
+        {
+            string firstName = "Watch Test " + Guid.NewGuid().ToString("N");
+            string laterName = "Watch Test " + Guid.NewGuid().ToString("N");
+            ExecuterLog.LogScriptExecution(firstName);
+
+            ReadExecutionLogTask logTask = new ReadExecutionLogTask();
+            logTask.Start();
+            try
+            {
+                await WaitUntilShown(logTask, firstName);
+                ExecuterLog.LogScriptExecution(laterName);
+
+                Assert.DoesNotContain("N/A", await WaitUntilShown(logTask, laterName));
+            }
+            finally
+            {
+                logTask.Stop();
+            }
+        }
+
+        private static async Task<string> WaitUntilShown(ReadExecutionLogTask logTask, string scriptName)
+        {
+            string shown = logTask.GetLastExecutedTimeDetailedButton(scriptName);
+            for (int i = 0; i < 100 && shown.EndsWith("N/A"); i++)
+            {
+                await Task.Delay(100);
+                shown = logTask.GetLastExecutedTimeDetailedButton(scriptName);
+            }
+            return shown;
         }
 
         [Fact]
