@@ -127,7 +127,8 @@ namespace PC_Optimisation_Interface.ReadExecutionLogTasks
             {
                 try
                 {
-                    _dataDictionary.Clear(); // Clear existing entries before reading
+                    // Read into a new dictionary and swap it in whole, so readers never see it half filled
+                    var dataDictionary = new Dictionary<string, string>();
                     using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     using (var reader = new StreamReader(fs))
                     {
@@ -142,9 +143,9 @@ namespace PC_Optimisation_Interface.ReadExecutionLogTasks
                                 string key = values[0].Trim();
                                 string value = values[1].Trim();
 
-                                if (!_dataDictionary.ContainsKey(key))
+                                if (!dataDictionary.ContainsKey(key))
                                 {
-                                    _dataDictionary[key] = value;
+                                    dataDictionary[key] = value;
                                 }
                                 else
                                 {
@@ -157,6 +158,7 @@ namespace PC_Optimisation_Interface.ReadExecutionLogTasks
                             }
                         }
                     }
+                    _dataDictionary = dataDictionary;
                     success = true;
                 }
                 catch (IOException ex) when (ex.Message.Contains("being used by another process"))

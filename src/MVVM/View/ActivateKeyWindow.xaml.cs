@@ -22,7 +22,7 @@ namespace PC_Optimisation_Interface.MVVM.View
         }
         private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && ActivateButton.IsEnabled)
             {
                 // Trigger the activate button's click event
                 ActivateButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));

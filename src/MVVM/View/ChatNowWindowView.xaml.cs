@@ -68,9 +68,10 @@ namespace PC_Optimisation_Interface.MVVM.View
             try
             {
                 _appInstance.GetUserAccount();
-                await _chatService.SendChatMessageAsync(_channel, "🔴 User has left the chat.");
+                // Polling stops first, so a failed leave message can't keep the timer running
                 _pollTimer?.Stop();
                 _cts.Cancel();
+                await _chatService.SendChatMessageAsync(_channel, "🔴 User has left the chat.");
                 await Task.Delay(100);
 
                 if (_client != null)
@@ -213,6 +214,9 @@ namespace PC_Optimisation_Interface.MVVM.View
             {
                 Console.WriteLine(ex.ToString());
                 SetConnectionStatus(false);
+                // A failed send frees the button, so the user can try again
+                SendButton.IsEnabled = true;
+                _isSending = false;
             }
         }
 

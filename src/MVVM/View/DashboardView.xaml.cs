@@ -286,8 +286,9 @@ namespace PC_Optimisation_Interface.MVVM.View
             // Maps value onto 0..1 reversed, e.g. 65 with limits 30..100 gives 1 - 35/70 = 0.5, so
             // endAngle is 90°.
             double percentage = 1 - ((value - minLimit) / (maxLimit - minLimit));
-            // Values outside the limits give angles below 0 or above 180; only the colour is
-            // clamped.
+            // Values outside the limits, such as the -1 of a missing sensor, are clamped so the
+            // arc stays within the half-circle.
+            percentage = Math.Max(0, Math.Min(1, percentage));
             double endAngle = percentage * 180;
 
             // The name is looked up in the XAML namescope; an unknown name yields null and the

@@ -26,7 +26,7 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && UpdatePasswordButton.IsEnabled)
             {
                 UpdatePasswordButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             }

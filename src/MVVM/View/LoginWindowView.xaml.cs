@@ -25,10 +25,10 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            // Raising ClickEvent ignores IsEnabled, so a disabled button must be checked here, or a
+            // second Enter press could start another login.
+            if (e.Key == Key.Return && LoginButton.IsEnabled)
             {
-                // Raising ClickEvent runs LoginButton_Click even while the button is disabled, so
-                // a second Enter press can start another login.
                 LoginButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
             }
         }
