@@ -10,7 +10,7 @@ namespace PC_Optimisation_Interface.Script_Execution
         public static void LogScriptExecution(string scriptName)
         {
             string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scriptExecuteLog.csv");
-            bool isNew = false;
+            bool isFound = false;
 
             // Read existing logs if file exists
             List<string> lines = new List<string>();
@@ -31,12 +31,12 @@ namespace PC_Optimisation_Interface.Script_Execution
                 if (lines[i].StartsWith(scriptName + ","))
                 {
                     lines[i] = $"{scriptName},{DateTime.Now}";
-                    isNew = true;
+                    isFound = true;
                     break;
                 }
             }
 
-            if (!isNew)
+            if (!isFound)
             {
                 // Add new entry
                 lines.Add($"{scriptName},{DateTime.Now}");
