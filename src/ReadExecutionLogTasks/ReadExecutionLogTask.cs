@@ -106,9 +106,6 @@ namespace PC_Optimisation_Interface.ReadExecutionLogTasks
                 ReadCsvToDictionary(_filePath);
                 while (!cancellationToken.IsCancellationRequested)
                 {
-                    foreach (var entry in _dataDictionary)
-                    {
-                    }
                     await Task.Delay(100, cancellationToken); // Adjust the interval as needed
                 }
             }
@@ -163,7 +160,7 @@ namespace PC_Optimisation_Interface.ReadExecutionLogTasks
                 }
                 catch (IOException ex) when (ex.Message.Contains("being used by another process"))
                 {
-                    Console.WriteLine($"File is in use, retrying in {500}ms...");
+                    Console.WriteLine("File is in use, retrying in 500ms...");
                     retryCount++;
                     Thread.Sleep(500); // Wait before retrying
                 }
