@@ -53,7 +53,6 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var mainWindow = System.Windows.Application.Current.MainWindow;
                 var readExecutionLogTask = MainWindow.GetMainWindow().ReadExecutionLogTask;
 
                 ((TextBlock)Button_1.Template.FindName("LastExecutedTimeTextBlock", Button_1)).Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(Button_1.Content.ToString());

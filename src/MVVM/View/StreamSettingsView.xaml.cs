@@ -67,7 +67,7 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private void getLastExecutionTime()
         {
-            Application.Current.Dispatcher.Invoke(new Action(() => {
+            Application.Current.Dispatcher.Invoke(() => {
                 ReadExecutionLogTask logTask = MainWindow.GetMainWindow().ReadExecutionLogTask;
 
                 ((TextBlock)Button_1.Template.FindName("LastExecutedTimeTextBlock", Button_1)).Text = logTask.GetLastExecutedTimeDetailedButton(Button_1.Content.ToString());
@@ -76,7 +76,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                 ((TextBlock)Button_4.Template.FindName("LastExecutedTimeTextBlock", Button_4)).Text = logTask.GetLastExecutedTimeDetailedButton(Button_4.Content.ToString());
                 ((TextBlock)Button_5.Template.FindName("LastExecutedTimeTextBlock", Button_5)).Text = logTask.GetLastExecutedTimeDetailedButton(Button_5.Content.ToString());
                 ((TextBlock)Button_6.Template.FindName("LastExecutedTimeTextBlock", Button_6)).Text = logTask.GetLastExecutedTimeDetailedButton(Button_6.Content.ToString());
-            }));
+            });
         }
 
         private async void UserControl_Unloaded(object sender, RoutedEventArgs e)

@@ -52,67 +52,66 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private void getLastExecutionTime()
         {
-            Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                var mainWindow = Application.Current.MainWindow;
-                var tasks = MainWindow.GetMainWindow().ReadExecutionLogTask;
+                var readExecutionLogTask = MainWindow.GetMainWindow().ReadExecutionLogTask;
 
                 Button b1 = this.Button_1;
                 TextBlock uiElement1 = (TextBlock)b1.Template.FindName("LastExecutedTimeTextBlock", b1);
-                uiElement1.Text = tasks.GetLastExecutedTimeDetailedButton(b1.Content.ToString());
+                uiElement1.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b1.Content.ToString());
 
                 Button b2 = this.Button_2;
                 TextBlock uiElement2 = (TextBlock)b2.Template.FindName("LastExecutedTimeTextBlock", b2);
-                uiElement2.Text = tasks.GetLastExecutedTimeDetailedButton(b2.Content.ToString());
+                uiElement2.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b2.Content.ToString());
 
                 Button b3 = this.Button_3;
                 TextBlock uiElement3 = (TextBlock)b3.Template.FindName("LastExecutedTimeTextBlock", b3);
-                uiElement3.Text = tasks.GetLastExecutedTimeDetailedButton(b3.Content.ToString());
+                uiElement3.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b3.Content.ToString());
 
                 Button b4 = this.Button_4;
                 TextBlock uiElement4 = (TextBlock)b4.Template.FindName("LastExecutedTimeTextBlock", b4);
-                uiElement4.Text = tasks.GetLastExecutedTimeDetailedButton(b4.Content.ToString());
+                uiElement4.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b4.Content.ToString());
 
                 Button b6 = this.Button_6;
                 TextBlock uiElement6 = (TextBlock)b6.Template.FindName("LastExecutedTimeTextBlock", b6);
-                uiElement6.Text = tasks.GetLastExecutedTimeDetailedButton(b6.Content.ToString());
+                uiElement6.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b6.Content.ToString());
 
                 Button b7 = this.Button_7;
                 TextBlock uiElement7 = (TextBlock)b7.Template.FindName("LastExecutedTimeTextBlock", b7);
-                uiElement7.Text = tasks.GetLastExecutedTimeDetailedButton(b7.Content.ToString());
+                uiElement7.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b7.Content.ToString());
 
                 Button b8 = this.Button_8;
                 TextBlock uiElement8 = (TextBlock)b8.Template.FindName("LastExecutedTimeTextBlock", b8);
-                uiElement8.Text = tasks.GetLastExecutedTimeDetailedButton(b8.Content.ToString());
+                uiElement8.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b8.Content.ToString());
 
                 Button b9 = this.Button_9;
                 TextBlock uiElement9 = (TextBlock)b9.Template.FindName("LastExecutedTimeTextBlock", b9);
-                uiElement9.Text = tasks.GetLastExecutedTimeDetailedButton(b9.Content.ToString());
+                uiElement9.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b9.Content.ToString());
 
                 Button b11 = this.Button_11;
                 TextBlock uiElement11 = (TextBlock)b11.Template.FindName("LastExecutedTimeTextBlock", b11);
-                uiElement11.Text = tasks.GetLastExecutedTimeDetailedButton(b11.Content.ToString());
+                uiElement11.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b11.Content.ToString());
 
                 Button b12 = this.Button_12;
                 TextBlock uiElement12 = (TextBlock)b12.Template.FindName("LastExecutedTimeTextBlock", b12);
-                uiElement12.Text = tasks.GetLastExecutedTimeDetailedButton(b12.Content.ToString());
+                uiElement12.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b12.Content.ToString());
 
                 Button b13 = this.Button_13;
                 TextBlock uiElement13 = (TextBlock)b13.Template.FindName("LastExecutedTimeTextBlock", b13);
-                uiElement13.Text = tasks.GetLastExecutedTimeDetailedButton(b13.Content.ToString());
+                uiElement13.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b13.Content.ToString());
 
                 Button b14 = this.Button_14;
                 TextBlock uiElement14 = (TextBlock)b14.Template.FindName("LastExecutedTimeTextBlock", b14);
-                uiElement14.Text = tasks.GetLastExecutedTimeDetailedButton(b14.Content.ToString());
+                uiElement14.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b14.Content.ToString());
 
                 Button b15 = this.Button_15;
                 TextBlock uiElement15 = (TextBlock)b15.Template.FindName("LastExecutedTimeTextBlock", b15);
-                uiElement15.Text = tasks.GetLastExecutedTimeDetailedButton(b15.Content.ToString());
+                uiElement15.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b15.Content.ToString());
 
                 Button b16 = this.Button_16;
                 TextBlock uiElement16 = (TextBlock)b16.Template.FindName("LastExecutedTimeTextBlock", b16);
-                uiElement16.Text = tasks.GetLastExecutedTimeDetailedButton(b16.Content.ToString());
-            }));
+                uiElement16.Text = readExecutionLogTask.GetLastExecutedTimeDetailedButton(b16.Content.ToString());
+            });
         }
 
         private async void UserControl_Unloaded(object sender, RoutedEventArgs e)
@@ -135,7 +134,6 @@ namespace PC_Optimisation_Interface.MVVM.View
         private async void Button2_Click(object sender, RoutedEventArgs e)
         {
             ToggleButtons(false);
-            var mainWindow = Application.Current.MainWindow;
             bool? result = new OutputDialogOption("This will apply a power plan that will increase your CPU performance + temperature, only run this if you have sufficient cooling. Do you want to apply?", null, null)
             {
                 Owner = MainWindow.GetMainWindow()
@@ -249,7 +247,7 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private void ToggleButtons(bool isEnabled)
         {
-            foreach (var button in FindVisualChildren<System.Windows.Controls.Button>(this))
+            foreach (var button in FindVisualChildren<Button>(this))
             {
                 button.IsEnabled = isEnabled;
             }
@@ -262,9 +260,9 @@ namespace PC_Optimisation_Interface.MVVM.View
                 for (var i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
                 {
                     var child = VisualTreeHelper.GetChild(depObj, i);
-                    if (child is T)
+                    if (child is T visualChild)
                     {
-                        yield return (T)child;
+                        yield return visualChild;
                     }
 
                     foreach (var childOfChild in FindVisualChildren<T>(child))
