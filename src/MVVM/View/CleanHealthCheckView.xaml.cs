@@ -44,7 +44,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("Exception in CpuView background task: " + ex.Message);
+                    Console.WriteLine("Exception in CleanHealthCheckView background task: " + ex.Message);
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("Exception in CpuView background task: " + ex.Message);
+                    Console.WriteLine("Exception in GpuView background task: " + ex.Message);
                 }
             }
         }

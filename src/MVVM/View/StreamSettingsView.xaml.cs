@@ -60,7 +60,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine("Exception in CpuView background task: " + ex.Message);
+                    Console.WriteLine("Exception in StreamSettingsView background task: " + ex.Message);
                 }
             }
         }
