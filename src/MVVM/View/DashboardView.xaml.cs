@@ -215,7 +215,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                         // Only the sensor named exactly "GPU Core" is taken; if absent, _gpuTemp
                         // stays null and the gauge reads -1.
                         if (sensor.SensorType == SensorType.Temperature &&
-                            sensor.Name.ToString() == "GPU Core")
+                            sensor.Name == "GPU Core")
                         {
                             _gpuTemp = sensor;
                             break;
@@ -231,7 +231,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                         {
                             // Either name is accepted because CPU vendors expose differently named
                             // package temperature sensors; the first match wins.
-                            if (sensor.Name.ToString() == "Core (Tctl/Tdie)" || sensor.Name.ToString() == "Core Average")
+                            if (sensor.Name == "Core (Tctl/Tdie)" || sensor.Name == "Core Average")
                             {
                                 _cpuTemp = sensor;
                                 break;
@@ -293,14 +293,14 @@ namespace PC_Optimisation_Interface.MVVM.View
 
             // The name is looked up in the XAML namescope; an unknown name yields null and the
             // gauge is left unchanged.
-            Path gpuArc = (Path)this.FindName(arcName);
+            Path arc = (Path)this.FindName(arcName);
 
-            if (gpuArc != null)
+            if (arc != null)
             {
-                gpuArc.Data = CreateArcSegment(90, endAngle);
+                arc.Data = CreateArcSegment(90, endAngle);
                 // 1 - percentage restores the filled fraction, so a hotter reading moves towards
                 // red.
-                gpuArc.Stroke = GetColorForValue(1 - percentage);
+                arc.Stroke = GetColorForValue(1 - percentage);
             }
         }
         /// <summary>
