@@ -115,12 +115,12 @@ namespace PC_Optimisation_Interface.MVVM.View
         private async void Button5_Click(object sender, RoutedEventArgs e)
         {
             ToggleButtons(false);
-            var result = new OutputDialogMessage("When the process completes, a Disk Cleanup window will appear, but it will not show directly on your screen. Instead, look for it flashing in your taskbar at the bottom. You’ll need to click it to finish the process.", null, null)
+            var outputDialog = new OutputDialogMessage("When the process completes, a Disk Cleanup window will appear, but it will not show directly on your screen. Instead, look for it flashing in your taskbar at the bottom. You’ll need to click it to finish the process.", null, null)
             {
                 Owner = MainWindow.GetMainWindow()
             };
 
-            var diagResult = result.ShowDialog();
+            var diagResult = outputDialog.ShowDialog();
 
             if (diagResult.HasValue)
             {
@@ -145,12 +145,12 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            var result = new OutputDialogMessage("This process may take some time. If it gets stuck during step 3 you can close the window.", null, null)
+            var outputDialog = new OutputDialogMessage("This process may take some time. If it gets stuck during step 3 you can close the window.", null, null)
             {
                 Owner = MainWindow.GetMainWindow()
             };
 
-            var diagResult = result.ShowDialog();
+            var diagResult = outputDialog.ShowDialog();
 
             if (diagResult.HasValue)
             {
