@@ -54,9 +54,9 @@ namespace PC_Optimisation_Interface.MVVM.View
                     loadingWindow.Close();
 
                     // Show success message to user
-                    OutputDialogMessage ShowMessage = new OutputDialogMessage("The subscription key was successfully activated! You should now have the correct access", null, null);
-                    ShowMessage.Owner = this;
-                    ShowMessage.ShowDialog();
+                    OutputDialogMessage outputDialog = new OutputDialogMessage("The subscription key was successfully activated! You should now have the correct access", null, null);
+                    outputDialog.Owner = this;
+                    outputDialog.ShowDialog();
 
                     return;
                 }
@@ -65,9 +65,9 @@ namespace PC_Optimisation_Interface.MVVM.View
                     loadingWindow.Close();
 
                     // Activation unsuccessful, present go to user
-                    OutputDialogMessage ShowMessage = new OutputDialogMessage("Failed to activated subscription key, if you have already activated, check your access level on dashboard", null, null);
-                    ShowMessage.Owner = this;
-                    ShowMessage.ShowDialog();
+                    OutputDialogMessage outputDialog = new OutputDialogMessage("Failed to activated subscription key, if you have already activated, check your access level on dashboard", null, null);
+                    outputDialog.Owner = this;
+                    outputDialog.ShowDialog();
 
                     return;
                 }

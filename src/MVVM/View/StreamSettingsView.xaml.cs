@@ -92,10 +92,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
@@ -110,10 +110,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
@@ -128,10 +128,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
@@ -146,10 +146,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
@@ -164,10 +164,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
@@ -182,10 +182,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             ToggleButtons(false);
 
-            OutputDialogOption ShowMessage = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
-            ShowMessage.Owner = MainWindow.GetMainWindow();
+            OutputDialogOption optionDialog = new OutputDialogOption("This will overwrite your current OBS stream settings. Do you want to continue?", null, null);
+            optionDialog.Owner = MainWindow.GetMainWindow();
 
-            if (ShowMessage.ShowDialog() == true)
+            if (optionDialog.ShowDialog() == true)
             {
                 // User confirmed they want to continue
                 ScriptExecuter scriptExecuter = new ScriptExecuter(connectionString, "opti-scripts");
