@@ -18,9 +18,9 @@ namespace PC_Optimisation_Interface.MVVM.View
 
             UserAccount user = ((App)Application.Current).GetUserAccount();
             EmailBox.Text = user.username;
-            KeyDown += MainWindow_EnterKeyPressed;
+            KeyDown += Window_EnterKeyPressed;
         }
-        private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
+        private void Window_EnterKeyPressed(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return && ActivateButton.IsEnabled)
             {

@@ -40,7 +40,7 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             InitializeComponent();
 
-            this.KeyDown += new KeyEventHandler(MainWindow_EnterKeyPressed);
+            this.KeyDown += Window_EnterKeyPressed;
 
             _appInstance = (App)Application.Current;
 
@@ -49,7 +49,7 @@ namespace PC_Optimisation_Interface.MVVM.View
             UtcTimeText.Text = DateTime.UtcNow.ToString("HH:mm");
         }
 
-        private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
+        private void Window_EnterKeyPressed(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {

@@ -21,10 +21,10 @@ namespace PC_Optimisation_Interface.MVVM.View
         public ForgotPasswordWindowView()
         {
             InitializeComponent();
-            this.KeyDown += new KeyEventHandler(MainWindow_EnterKeyPressed);
+            this.KeyDown += Window_EnterKeyPressed;
         }
 
-        private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
+        private void Window_EnterKeyPressed(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return && UpdatePasswordButton.IsEnabled)
             {

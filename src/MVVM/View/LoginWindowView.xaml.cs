@@ -20,10 +20,10 @@ namespace PC_Optimisation_Interface.MVVM.View
             InitializeComponent();
             HardwareIdBox.Text = Authenticator.getHardwareId();
             // Enter anywhere in the window triggers the same handler as clicking Login.
-            this.KeyDown += MainWindow_EnterKeyPressed;
+            this.KeyDown += Window_EnterKeyPressed;
         }
 
-        private void MainWindow_EnterKeyPressed(object sender, KeyEventArgs e)
+        private void Window_EnterKeyPressed(object sender, KeyEventArgs e)
         {
             // Raising ClickEvent ignores IsEnabled, so a disabled button must be checked here, or a
             // second Enter press could start another login.
