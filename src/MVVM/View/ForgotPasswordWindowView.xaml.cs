@@ -34,7 +34,7 @@ namespace PC_Optimisation_Interface.MVVM.View
 
         private async void RequestResetButton_Click(object sender, RoutedEventArgs e)
         {
-            string EXTEND_ENDPOINT_URL = "https://functions.example/api/PasswordReminder?code=YOUR_FUNCTION_KEY";
+            string REMINDER_ENDPOINT_URL = "https://functions.example/api/PasswordReminder?code=YOUR_FUNCTION_KEY";
             string emailEntered = EmailAddressBox.Text;
             try
             {
@@ -51,14 +51,14 @@ namespace PC_Optimisation_Interface.MVVM.View
                     var jsonContent = new StringContent(JsonSerializer.Serialize(emailReq), Encoding.UTF8, "application/json");
                     using (var client = new HttpClient())
                     {
-                        var response = await client.PostAsync(EXTEND_ENDPOINT_URL, jsonContent);
+                        var response = await client.PostAsync(REMINDER_ENDPOINT_URL, jsonContent);
                         if (response.IsSuccessStatusCode)
                         {
                             Console.WriteLine("Request for password reminder successful");
-                            var responseStream = await response.Content.ReadAsStringAsync();
-                            bool responseResult = JsonSerializer.Deserialize<bool>(responseStream);
+                            var responseContent = await response.Content.ReadAsStringAsync();
+                            bool responseResult = JsonSerializer.Deserialize<bool>(responseContent);
 
-                            Console.WriteLine("Response: " + responseStream);
+                            Console.WriteLine("Response: " + responseContent);
                             if (responseResult == true)
                             {
                                 OutputDialogMessage outputDialog = new OutputDialogMessage("Successfully sent a password reset key, please check your emails and enter the key along with your new password below.");
@@ -107,7 +107,7 @@ namespace PC_Optimisation_Interface.MVVM.View
             string RESET_PASS_ENDPOINT_URL = "https://functions.example/api/UpdatePassword?code=YOUR_FUNCTION_KEY";
             try
             {
-                if (!Guid.TryParse(PasswordResetKeyBox.Text, out Guid passReminder))
+                if (!Guid.TryParse(PasswordResetKeyBox.Text, out Guid passwordResetKey))
                 {
                     OutputDialogMessage outputDialog = new OutputDialogMessage("Please enter a valid Password Reset Key");
                     outputDialog.Owner = this;
@@ -131,7 +131,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                 }
                 var passedObj = new
                 {
-                    PasswordResetKey = passReminder,
+                    PasswordResetKey = passwordResetKey,
                     NewPassword = _confirmPassword
                 };
 
@@ -144,10 +144,10 @@ namespace PC_Optimisation_Interface.MVVM.View
                     if (response.IsSuccessStatusCode)
                     {
                         Console.WriteLine("Request to reset password successful!");
-                        var responseStream = await response.Content.ReadAsStringAsync();
-                        Console.WriteLine("Response: " + responseStream);
+                        var responseContent = await response.Content.ReadAsStringAsync();
+                        Console.WriteLine("Response: " + responseContent);
 
-                        if (JsonSerializer.Deserialize<bool>(responseStream) == true)
+                        if (JsonSerializer.Deserialize<bool>(responseContent) == true)
                         {
                             OutputDialogMessage outputDialog = new OutputDialogMessage("Your password has succesfully been updated, please try login");
                             outputDialog.Owner = this;
@@ -166,7 +166,7 @@ namespace PC_Optimisation_Interface.MVVM.View
                     {
                         // Log the content of the response for debugging
                         var errorContent = await response.Content.ReadAsStringAsync();
-                        throw new Exception($"Request to extend failed with status: {response.StatusCode}. Response: {errorContent}");
+                        throw new Exception($"Request to reset password failed with status: {response.StatusCode}. Response: {errorContent}");
                     }
                 }
             }
