@@ -11,7 +11,7 @@ using System.Net.Http;
 namespace PC_Optimisation_Interface.MVVM.View
 {
     /// <summary>
-    /// Interaction logic for ForgotPasswordView.xaml
+    /// Interaction logic for ForgotPasswordWindowView.xaml
     /// </summary>
     public partial class ForgotPasswordWindowView : Window
     {
