@@ -67,7 +67,6 @@ namespace PC_Optimisation_Interface.MVVM.View
         {
             try
             {
-                _appInstance.GetUserAccount();
                 // Polling stops first, so a failed leave message can't keep the timer running
                 _pollTimer?.Stop();
                 _cts.Cancel();
