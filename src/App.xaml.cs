@@ -16,13 +16,14 @@ namespace PC_Optimisation_Interface
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            _hardwareInfo = new HardwareInfo();
 
             // The login dialog closes before the main window exists, so the app must not end with it
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
             LoginWindowView loginWindow = new LoginWindowView();
             if (loginWindow.ShowDialog() == true)
             {
+                // The memory modules are read only once a login has passed, for the dashboard
+                _hardwareInfo = new HardwareInfo();
                 MainWindow = new MainWindow();
                 ShutdownMode = ShutdownMode.OnMainWindowClose;
                 MainWindow.Show();
